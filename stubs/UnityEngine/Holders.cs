@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): sound, lights, animator and render holders that keep what
-// the scripts set so it can be read back; each sound played is printed with its clip's name.
+// the scripts set so it can be read back; each sound played and each animator trigger is printed.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -51,6 +51,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
+        private static readonly Dictionary<int, string> names = new();
         private readonly Dictionary<int, float> parameters = new();
 
         public static int StringToHash(string name)
@@ -59,12 +60,18 @@ namespace UnityEngine
             {
                 int h = (int)2166136261;
                 foreach (char c in name) h = (h ^ c) * 16777619;
+                names[h] = name;
                 return h;
             }
         }
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => parameters[id] = 1f;
+        public void SetTrigger(int id)
+        {
+            parameters[id] = 1f;
+            Debug.Log($"[anim] {name}: {names.GetValueOrDefault(id, id.ToString())}");
+        }
+
         public void ResetTrigger(int id) => parameters[id] = 0f;
         public void SetBool(int id, bool value) => parameters[id] = value ? 1f : 0f;
         public void SetFloat(int id, float value) => parameters[id] = value;
@@ -112,6 +119,7 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value)
         {
+            if (!parameters.TryGetValue(name, out var old) || old != value) Debug.Log($"[mixer] {name} = {value:0.##} dB");
             parameters[name] = value;
             return true;
         }
