@@ -43,7 +43,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public float distance;
     }
 
@@ -79,7 +78,7 @@ namespace UnityEngine
                     !Slab(origin.y, direction.y, b.min.y - radius, b.max.y + radius, ref enter, ref exit) ||
                     enter >= best.distance)
                     continue;
-                best = new RaycastHit2D { collider = c, distance = enter, point = origin + direction * enter };
+                best = new RaycastHit2D { collider = c, distance = enter };
             }
             return best.collider ? best : default;
         }
