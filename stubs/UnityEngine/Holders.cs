@@ -75,7 +75,6 @@ namespace UnityEngine
         public void ResetTrigger(int id) => parameters[id] = 0f;
         public void SetBool(int id, bool value) => parameters[id] = value ? 1f : 0f;
         public void SetFloat(int id, float value) => parameters[id] = value;
-        public bool GetBool(string name) => GetFloat(StringToHash(name)) != 0f;
         public float GetFloat(int id) => parameters.TryGetValue(id, out var v) ? v : 0f;
     }
 
