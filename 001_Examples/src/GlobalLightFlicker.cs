@@ -25,7 +25,7 @@ public class GlobalLightFlicker : MonoBehaviour
     [Tooltip("Средний интервал между резкими миганиями, сек.")]
     [SerializeField] private Vector2 hardFlickerInterval = new Vector2(5f, 12f);
     [Tooltip("Кривая мигания: 1=ярко, 0=выкл.")]
-    [SerializeField] private AnimationCurve hardFlickerCurve = AnimationCurve.EaseInOut(0, 1, 0.25f, 0);
+    [SerializeField] private AnimationCurve hardFlickerCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
     [Tooltip("Длительность одного замыкания")]
     [SerializeField] private float hardFlickerDuration = 0.22f;
     [Tooltip("Глубина провала яркости при замыкании")]

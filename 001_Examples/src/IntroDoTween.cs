@@ -194,20 +194,21 @@ public class IntroDoTween : MonoBehaviour
         // For example, 80 characters at 40 per second take 2 seconds.
         float dur = content.Length / charsPerSec;
 
+        Tween typing = null;
         seq.AppendCallback(() =>
         {
             tmp.alpha = 1f;
             tmp.text = content;
             tmp.maxVisibleCharacters = 0;
+            // Taken when this step's typing begins, so the next step's StopTyping stops this one.
+            currentTyping = typing;
         });
 
-        // This tween is created while the sequence is being built, so after BuildSequence
-        // currentTyping holds step 2's tween, not step 1's.
-        currentTyping = DOTween.To(() => tmp.maxVisibleCharacters,
+        typing = DOTween.To(() => tmp.maxVisibleCharacters,
             x => tmp.maxVisibleCharacters = x,
             content.Length, dur).SetEase(Ease.Linear);
 
-        seq.Append(currentTyping);
+        seq.Append(typing);
         return seq;
     }
 

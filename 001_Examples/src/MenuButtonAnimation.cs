@@ -80,9 +80,9 @@ public class MenuButtonAnimation : MonoBehaviour, IPointerEnterHandler, IPointer
     {
         if (!clip || !audioSource) return;
         // выставим питч как one-shot без блокировки AudioSource
-        float prevPitch = audioSource.pitch;
+        // The pitch is left set: the source's pitch also bends its one-shots while they play, so
+        // putting it back at once would undo the variation.
         audioSource.pitch = Random.Range(pitchRange.x, pitchRange.y);
         audioSource.PlayOneShot(clip, vol);
-        audioSource.pitch = prevPitch;
     }
 }
