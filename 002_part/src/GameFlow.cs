@@ -166,8 +166,9 @@ public class GameFlow : MonoBehaviour
 
     private void CleanupStage()
     {
-        // The false argument skips inactive objects, so killed enemies are not destroyed here.
-        foreach (var e in FindObjectsOfType<EnemyKillable>(false))
+        // The true argument takes inactive objects too, so killed enemies and ghosts of earlier
+        // stages are destroyed here instead of piling up.
+        foreach (var e in FindObjectsOfType<EnemyKillable>(true))
             Destroy(e.gameObject);
 
         aliveEnemies = 0;

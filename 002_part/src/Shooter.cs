@@ -95,13 +95,11 @@ public class Shooter : MonoBehaviour
         
         if (shotClip && audioSource)
         {
-            // Pitch is changed just for this one-shot and restored so other clips on the source
-            // keep their pitch.
+            // Pitch is set for each shot and left set: the source's pitch also bends its one-shots
+            // while they play, so putting it back at once would undo the variation.
             var pitch = Random.Range(shotPitchRange.x, shotPitchRange.y);
-            var prev = audioSource.pitch;
             audioSource.pitch = pitch;
             audioSource.PlayOneShot(shotClip, shotVolume);
-            audioSource.pitch = prev;
         }
         
         recorder?.NotifyShotFired();
@@ -126,10 +124,8 @@ public class Shooter : MonoBehaviour
         if (shotClip && audioSource)
         {
             var pitch = Random.Range(shotPitchRange.x, shotPitchRange.y);
-            var prev = audioSource.pitch;
             audioSource.pitch = pitch;
             audioSource.PlayOneShot(shotClip, shotVolume);
-            audioSource.pitch = prev;
         }
         
         recorder?.NotifyShotFired();
