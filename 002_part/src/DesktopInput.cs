@@ -19,7 +19,7 @@ public class DesktopInput : IPlayerInput
     {
         get {
             if (PauseManager.IsPaused) return Vector2.right;
-            Vector2 d = (Vector2)(cam.ScreenToWorldPoint(Input.mousePosition) - aimFrom.position);
+            Vector2 d = cam.ScreenToWorldPoint(Input.mousePosition) - aimFrom.position;
             // A cursor almost on the aim origin would normalize to garbage, so right is used
             // instead.
             return d.sqrMagnitude < 1e-6f ? Vector2.right : d.normalized;

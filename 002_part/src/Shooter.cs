@@ -97,8 +97,7 @@ public class Shooter : MonoBehaviour
         {
             // Pitch is set for each shot and left set: the source's pitch also bends its one-shots
             // while they play, so putting it back at once would undo the variation.
-            var pitch = Random.Range(shotPitchRange.x, shotPitchRange.y);
-            audioSource.pitch = pitch;
+            audioSource.pitch = Random.Range(shotPitchRange.x, shotPitchRange.y);
             audioSource.PlayOneShot(shotClip, shotVolume);
         }
         
@@ -123,8 +122,7 @@ public class Shooter : MonoBehaviour
 
         if (shotClip && audioSource)
         {
-            var pitch = Random.Range(shotPitchRange.x, shotPitchRange.y);
-            audioSource.pitch = pitch;
+            audioSource.pitch = Random.Range(shotPitchRange.x, shotPitchRange.y);
             audioSource.PlayOneShot(shotClip, shotVolume);
         }
         
