@@ -21,13 +21,13 @@ public class GameRulesTests : GameSceneTest
     public void ExitStaysShutWhileAnEnemyLivesAndArrowShowsWhenTheLastFalls()
     {
         StartGame();
-        var second = Object.Instantiate(GameObject.Find("Dummy(Clone)"), new Vector3(3f, -2.2f, 0f), Quaternion.identity);
+        var second = Object.Instantiate(GameObject.Find("Dummy(Clone)"), new Vector3(3f, Scenes.BodyY, 0f), Quaternion.identity);
         ShootRight();
         Assert.Null(GameObject.Find("Dummy(Clone)"));
         Assert.True(second.activeSelf);
         Assert.False(ArrowShown);
 
-        Player.position = new Vector3(8f, -2.2f, 0f);
+        Player.position = new Vector3(8f, Scenes.BodyY, 0f);
         Hold(KeyCode.D, 0.6f);
         Assert.True(Player.position.x > 10f);
         Assert.Equal(0, Stage);
@@ -141,7 +141,7 @@ public class GameRulesTests : GameSceneTest
             Loop.Frame();
             Assert.InRange(ghost.position.x, -x - 0.35f, -x + 0.35f);
         }
-        Loop.Run(14.8f - run.Count / 60f);
+        Loop.Run(14.8f - run.Count * Loop.FrameTime);
         Assert.False(ArrowShown);
         Loop.Run(0.4f);
         Assert.False(ghost.gameObject.activeSelf);
